@@ -1,0 +1,7 @@
+namespace BPMN_RPA_Studio
+{
+    // Python Functions
+    public partial class Python
+    {
+    }
+}
