@@ -8,14 +8,11 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Syncfusion.UI.Xaml.Diagram;
-using Syncfusion.Windows.Shared;
-using Syncfusion.SfSkinManager.Helpers;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using LibGit2Sharp;
 using System.Windows.Interop;
 using Syncfusion.Windows.Tools.Controls;
-using FolderBrowserEx;
 
 namespace BPMN_RPA_Studio
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Python.Runtime;
 using Syncfusion.UI.Xaml.Diagram;
-using Syncfusion.UI.Xaml.Diagram.Controls;
 using Syncfusion.UI.Xaml.Diagram.Layout;
 using Syncfusion.UI.Xaml.Diagram.Stencil;
 using Syncfusion.Windows.PropertyGrid;

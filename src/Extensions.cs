@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Diagram;
+using static BPMN_RPA_Studio.Diagram;
 using Syncfusion.UI.Xaml.Diagram;
 using System.Linq;
 

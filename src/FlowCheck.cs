@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Syncfusion.UI.Xaml.Diagram;
-using Syncfusion.UI.Xaml.Diagram.Controls;
 using Syncfusion.UI.Xaml.Diagram.Stencil;
 
 namespace BPMN_RPA_Studio {

@@ -13,7 +13,7 @@ using Handlers = LibGit2Sharp.Handlers;
 namespace BPMN_RPA_Studio {
 	/// <summary>
 	/// Wraps one local clone kept in the "Git" folder under the install directory; all network
-	/// calls use the stored user and the stored password after Pnl.
+	/// calls use the stored user and the stored password after AesCrypto.Decrypt.
 	/// </summary>
 	public class Git {
 
@@ -80,8 +80,8 @@ namespace BPMN_RPA_Studio {
 
 			try {
 				var co = new CloneOptions();
-				var pbkdf = new Msx();
-				var pwd = pbkdf.Pnl("", Credentials.Default.GitPwd);
+				var pbkdf = new AesCrypto();
+				var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
 				co.FetchOptions.CredentialsProvider = new Handlers.CredentialsHandler(
 					(_url, _user, _cred) => new UsernamePasswordCredentials {
 						Password = pwd,
@@ -89,7 +89,7 @@ namespace BPMN_RPA_Studio {
 					});
 				var repoPath = Repository.Clone(source_url, LocalDir, co);
 				using (var localrepo = new Repository(repoPath)) {
-					foreach (Commit c in localrepo.Commits)
+					foreach (LibGit2Sharp.Commit c in localrepo.Commits)
 						Console.WriteLine("{0} by {1}", c.Id.ToString(7), c.Author.Name);
 				}
 				Application.Current.Dispatcher.Invoke(() => {
@@ -156,8 +156,8 @@ namespace BPMN_RPA_Studio {
 						Commands.Checkout(repo, branch); 
 
 						var po = new PullOptions();
-						var pbkdf = new Msx();
-						var pwd = pbkdf.Pnl("", Credentials.Default.GitPwd);
+						var pbkdf = new AesCrypto();
+						var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
 						po.FetchOptions = new FetchOptions {
 							CredentialsProvider = new Handlers.CredentialsHandler(
 							(_url, _user, _cred) => new UsernamePasswordCredentials {
@@ -199,8 +199,8 @@ namespace BPMN_RPA_Studio {
 			try {
 				// Push the committed changes to the Git Repository
 				var po = new PushOptions();
-				var pbkdf = new Msx();
-				var pwd = pbkdf.Pnl("", Credentials.Default.GitPwd);
+				var pbkdf = new AesCrypto();
+				var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
 				po.CredentialsProvider = new Handlers.CredentialsHandler(
 					(_url, _user, _cred) => new UsernamePasswordCredentials {
 						Password = pwd,
@@ -231,8 +231,8 @@ namespace BPMN_RPA_Studio {
 			try {
 				var po = new PullOptions();
 				var signature = new Signature(Credentials.Default.GitUser, Credentials.Default.GitEmail, DateTimeOffset.Now);
-				var pbkdf = new Msx();
-				var pwd = pbkdf.Pnl("", Credentials.Default.GitPwd);
+				var pbkdf = new AesCrypto();
+				var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
 				po.FetchOptions = new FetchOptions {
 					CredentialsProvider = new Handlers.CredentialsHandler(
 					(_url, _user, _cred) => new UsernamePasswordCredentials {

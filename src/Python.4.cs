@@ -41,7 +41,7 @@ namespace BPMN_RPA_Studio
                     // throws a NullReferenceException before anything is imported.
                     string[] folders = path.Split(";");
 
-                    PyScope scope = Py.CreateScope();
+                    PyModule scope = Py.CreateScope();
 
                     var result = "";
                     dynamic sys = scope.Import("sys");

@@ -11,7 +11,6 @@ namespace BPMN_RPA_Studio
         public IDictionary<string, object> retn = new Dictionary<string, object>();
 
         public StepEventArgs ErrorArgs;
-        public string pythonPath;
       
        
 
@@ -57,7 +56,7 @@ namespace BPMN_RPA_Studio
 
         
 
-        public List<Dictionary<string, object>> Get_flow(string filename, dynamic? mdl = null, PyScope? scope=null)
+        public List<Dictionary<string, object>> Get_flow(string filename, dynamic? mdl = null, PyModule? scope=null)
         {
             OnBackgroundProcessStarted(new StepEventArgs());
 

@@ -37,7 +37,7 @@ namespace BPMN_RPA_Studio
             // the Python call returns.
             using (gil)
             {
-                PyScope scope = Py.CreateScope();
+                PyModule scope = Py.CreateScope();
                 dynamic sys = scope.Import("BPMN_RPA.Scripts.Code");
                 dynamic test = sys.Code();
                 test.create_flow_script(flowfile, folder, input1);

@@ -14,7 +14,7 @@ namespace BPMN_RPA_Studio
         /// <summary>
         /// Paths come back parent first, and a folder's path comes before the paths inside it.
         /// </summary>
-        public string[] GetPaths(Commit commit)
+        public string[] GetPaths(LibGit2Sharp.Commit commit)
         {
             List<string> paths = new List<string>();
             RecursivelyGetPaths(paths, commit.Tree);
@@ -36,7 +36,7 @@ namespace BPMN_RPA_Studio
             IRepository repository = new Repository(repositoryPath);
             int commitCount = 0;
             string currentInitialCommitSHA = null;
-            foreach (Commit commit in repository.Head.Commits)
+            foreach (LibGit2Sharp.Commit commit in repository.Head.Commits)
             {
                 commitCount = commitCount + 1;
                 // With a maximum of 3, the third commit from HEAD becomes the new root, so three
@@ -92,10 +92,10 @@ namespace BPMN_RPA_Studio
         private void TruncateCommits(IRepository repository, string repositoryPath, string newInitialCommitSHA)
         {
             Dictionary<string, TreeEntry> treeItems = new Dictionary<string, TreeEntry>();
-            Commit commit = null;
+            LibGit2Sharp.Commit commit = null;
             Dictionary<string, GitObject> gitObjectDeleteList = new Dictionary<string, GitObject>();
 
-            foreach (Commit currentCommit in repository.Head.Commits)
+            foreach (LibGit2Sharp.Commit currentCommit in repository.Head.Commits)
             {
                 if (commit != null)
                 {
@@ -115,7 +115,7 @@ namespace BPMN_RPA_Studio
             }
 
             //rewrite history
-            Func<Commit, IEnumerable<Commit>> CommitParentsRewriter = c => new Commit[] { };
+            Func<LibGit2Sharp.Commit, IEnumerable<LibGit2Sharp.Commit>> CommitParentsRewriter = c => new LibGit2Sharp.Commit[] { };
             // Giving the new root an empty parent list makes it the first commit of the rewritten
             // history.
             repository.Refs.RewriteHistory(new RewriteHistoryOptions { CommitParentsRewriter = CommitParentsRewriter }, new[] { commit });

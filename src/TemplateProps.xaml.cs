@@ -1,11 +1,9 @@
 using Syncfusion.SfSkinManager;
 using Syncfusion.Windows.PropertyGrid;
-using Syncfusion.Windows.Shared;
 using System;
 using System.Collections.Generic;
 using System.CodeDom;
 using System.ComponentModel;
-using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
