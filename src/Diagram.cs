@@ -1563,9 +1563,7 @@ namespace BPMN_RPA_Studio
                             // descriptions above.
                             if (shapedescription.ToLower().Contains(kvp.Key.ToLower() + ":"))
                             {
-                                // The split uses the key in its original case on lower-cased text,
-                                // so keys containing capitals never match here.
-                                string desc = shapedescription.ToLower().Split(kvp.Key + ":")[1];
+                                string desc = shapedescription.ToLower().Split(kvp.Key.ToLower() + ":")[1];
                                 desc = desc.Split("\n")[0];
                                 desc = desc.Replace(kvp.Key.ToLower() + ":", "");
                                 // Normalises sentence spacing, so "a.b. c" becomes "a. b. c".
