@@ -1,0 +1,1 @@
+# Stand-in for the scripts of the BPMN_RPA workflow engine.

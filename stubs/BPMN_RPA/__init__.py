@@ -1,0 +1,1 @@
+# Stand-in for the BPMN_RPA Python workflow engine that the designer drives through pythonnet.
