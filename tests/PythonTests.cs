@@ -65,5 +65,43 @@ public class PythonTests : IClassFixture<PythonEngineFixture>
 
         Assert.Contains(Data("flow.flw"), File.ReadAllText(Path.Combine(folder, "flow.py")));
     }
+}
 
+public class PythonRuleTests
+{
+    [Fact]
+    public void Python_output_gives_a_dictionary_per_json_object_text_else_the_text_as_value()
+    {
+        var python = new BPMN_RPA_Studio.Python();
+
+        var objects = python.Get_python_output("""["{\"a\": 1, \"b\": {\"c\": \"d\"}}", "{\"e\": null}"]""");
+        Assert.Equal(2, objects.Count);
+        Assert.Equal(1L, objects[0]["a"]);
+        Assert.Equal("d", Assert.IsType<Dictionary<string, object>>(objects[0]["b"])["c"]);
+        Assert.Null(objects[1]["e"]);
+
+        var text = Assert.Single(python.Get_python_output("12:00:01: start 12:00:02: end"));
+        Assert.Equal("\n12:00:01: start \n12:00:02: end", text["value"]);
+
+        Assert.Null(python.Get_python_output("null"));
+    }
+
+    [Fact]
+    public void Unconnected_shapes_are_dropped_and_only_flow_starts_stay_starts()
+    {
+        var steps = new List<Dictionary<string, object>>
+        {
+            new() { { "id", "a" }, { "type", "shape" }, { "IsStart", true } },
+            new() { { "id", "b" }, { "type", "shape" }, { "IsStart", true }, { "name", "B" } },
+            new() { { "id", "loose" }, { "type", "shape" }, { "IsStart", false }, { "name", "Loose" } },
+            new() { { "id", "c" }, { "type", "connector" }, { "source", "a" }, { "target", "b" } }
+        };
+
+        var result = new BPMN_RPA_Studio.Python().Remove_Non_Connected_Nodes(steps);
+
+        Assert.Equal(new[] { "a", "b", "c" }, result.Select(s => (string)s["id"]));
+        Assert.Equal("start", result[0]["name"]);
+        Assert.True((bool)result[0]["IsStart"]);
+        Assert.False((bool)result[1]["IsStart"]);
+    }
 }
