@@ -63,7 +63,7 @@ namespace BPMN_RPA_Studio
                 }
                 else
                 {
-                    shape.step.Add(PropName.Text, PropValue.Text);
+                    shape.step[PropName.Text] = PropValue.Text;
                     propgrid.SelectedObject = null;
                     shape.IsSelected = false;
                     shape.IsSelected = true;
