@@ -364,10 +364,8 @@ namespace BPMN_RPA_Studio
             var comments = new Commit { Owner = this };
             comments.label.Content = "Comments:";
             comments.ShowDialog();
-            if (comments.NewName == null)
-                return;
             string file = CurrentFile;
-            Run_in_background(() => New_git().CommitChanges(Settings.Default.GitUser, Settings.Default.GitEmail, file, comments.NewName));
+            Run_in_background(() => New_git().CommitChanges(Settings.Default.GitUser, Settings.Default.GitEmail, file, comments.NewName ?? ""));
         }
 
         private void Push_Click(object sender, RoutedEventArgs e)
