@@ -39,9 +39,7 @@ namespace BPMN_RPA_Studio
             Start_python();
             Dg = new Diagram(DiagramControl, PropGrid);
             Dg.ItemAdded += Dg_ItemAdded;
-            Dg.Add_start();
-            Dg.Move_start_to_middle();
-            Dg.IsDirtyFolw = false;
+            New_flow();
 
             Add_template_set("Standard", new Template().Create_standard_shapes());
             Directory.CreateDirectory(Installpath + "\\TemplateSets");
@@ -148,15 +146,19 @@ namespace BPMN_RPA_Studio
             Dg.IsDirtyFolw = false;
         }
 
-        private void New_Click(object sender, RoutedEventArgs e)
+        private void New_flow()
         {
-            if (!Ask_to_save())
-                return;
             Clear_diagram();
             Dg.Add_start();
             Dg.Move_start_to_middle();
             CurrentFile = "";
             Dg.IsDirtyFolw = false;
+        }
+
+        private void New_Click(object sender, RoutedEventArgs e)
+        {
+            if (Ask_to_save())
+                New_flow();
         }
 
         private void Open_Click(object sender, RoutedEventArgs e)
