@@ -60,7 +60,7 @@ class WorkflowEngine:
         name = str(getattr(step, "name", "") or getattr(step, "type", ""))
         if name.lower().startswith("exit with code "):
             self.exit_code = 0 if name.lower() == "exit with code ok" else -1
-        elif getattr(step, "type", "") == "shape" and getattr(step, "function", ""):
+        elif getattr(step, "type", "") == "shape" and (getattr(step, "function", "") or getattr(step, "class", "")):
             result = self.run_function(step)
             output = getattr(step, "output_variable", "")
             if output:
