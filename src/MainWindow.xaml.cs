@@ -438,6 +438,9 @@ namespace BPMN_RPA_Studio
                 DockingManager.SetDockingManager(lst, Templates);
                 DockingManager.SetSideInDockedMode(lst, DockSide.Top);
                 DockingManager.SetHeader(lst, name);
+                // WPF element names cannot hold spaces, so spaces become underscores. The file
+                // name reverses this and capitalises the first letter, so "my set" gives Name
+                // "my_set" and file "My set.tpl".
                 lst.Name = name.Replace(" ", "_");
                 lst.MouseMove += TemplateList_MouseMove;
                 lst.MouseDown += TemplateList_MouseDown;
@@ -451,6 +454,18 @@ namespace BPMN_RPA_Studio
             }
             lst.ItemsSource = templates;
             return lst;
+        }
+
+        /// <summary>
+        /// Items cannot be added to while ItemsSource is set, so the templates are copied into a
+        /// new list. Every item must be a Template or the cast throws.
+        /// </summary>
+        public void Add_to_template_set(ListView lv, Template template)
+        {
+            var templates = lv.Items.Cast<Template>().ToList();
+            templates.Add(template);
+            lv.ItemsSource = templates;
+            Save_template_set(lv);
         }
 
         public void Save_template_set(ListView lv)
@@ -511,12 +526,7 @@ namespace BPMN_RPA_Studio
             var lv = (ListView)sender;
             lv.ClearValue(BackgroundProperty);
             if (e.Data.GetData(typeof(Template)) is Template template && !lv.Items.Contains(template))
-            {
-                var templates = lv.Items.Cast<Template>().ToList();
-                templates.Add(template);
-                lv.ItemsSource = templates;
-                Save_template_set(lv);
-            }
+                Add_to_template_set(lv, template);
         }
 
         private void DiagramControl_Drop(object sender, DragEventArgs e)
@@ -549,12 +559,8 @@ namespace BPMN_RPA_Studio
         private void Add_selected_shape(ListView lv)
         {
             var shape = Dg.Get_selected_shape();
-            if (shape == null)
-                return;
-            var templates = lv.Items.Cast<Template>().ToList();
-            templates.Add(Dg.Step_To_Template(shape.step));
-            lv.ItemsSource = templates;
-            Save_template_set(lv);
+            if (shape != null)
+                Add_to_template_set(lv, Dg.Step_To_Template(shape.step));
         }
 
         private void Template_properties(ListView lv)
