@@ -438,9 +438,6 @@ namespace BPMN_RPA_Studio
                 DockingManager.SetDockingManager(lst, Templates);
                 DockingManager.SetSideInDockedMode(lst, DockSide.Top);
                 DockingManager.SetHeader(lst, name);
-                // WPF element names cannot hold spaces, so spaces become underscores. The file
-                // name reverses this and capitalises the first letter, so "my set" gives Name
-                // "my_set" and file "My set.tpl".
                 lst.Name = name.Replace(" ", "_");
                 lst.MouseMove += TemplateList_MouseMove;
                 lst.MouseDown += TemplateList_MouseDown;
@@ -456,10 +453,6 @@ namespace BPMN_RPA_Studio
             return lst;
         }
 
-        /// <summary>
-        /// Items cannot be added to while ItemsSource is set, so the templates are copied into a
-        /// new list. Every item must be a Template or the cast throws.
-        /// </summary>
         public void Add_to_template_set(ListView lv, Template template)
         {
             var templates = lv.Items.Cast<Template>().ToList();

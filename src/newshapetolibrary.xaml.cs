@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 
+using Newtonsoft.Json;
+using Syncfusion.Windows.Tools.Controls;
 
 namespace BPMN_RPA_Studio
 {
@@ -54,12 +57,59 @@ namespace BPMN_RPA_Studio
                 // construction, so a name differing only in case starts a new library.
                 if (!this.Sets.Contains(this.cmbLibraries.Text))
                 {
-                    //Create a new ListView containing newtemplate and save the new Template Set in a file
-                    this.Win.Save_template_set(this.Win.Add_template_set(this.cmbLibraries.Text, list));
+                    //Create a new ListView containing newtemplate
+                    ListView lv = new ListView();
+                    lv.ItemsSource = list;
+                    ListView lst = lv;
+
+                    //Add it to the Templates
+                    var index = this.Win.Templates.Children.Add(lst);
+                    DockingManager.SetDockingManager(lst, this.Win.Templates);
+                    DockingManager.SetSideInDockedMode(lst, Syncfusion.Windows.Tools.Controls.DockSide.Top);
+                    DockingManager.SetHeader(lst, this.cmbLibraries.Text);
+                    // WPF element names cannot hold spaces, so spaces become underscores. The file
+                    // name reverses this and capitalises the first letter, so "my set" gives Name
+                    // "my_set" and file "My set.tpl".
+                    lst.Name = this.cmbLibraries.Text.Replace(" ", "_");
+
+                    //Add MouseEvents to new List
+                    lst.MouseMove += this.Win.TemplateList_MouseMove;
+                    lst.MouseDown += this.Win.TemplateList_MouseDown;
+                    lst.GotFocus += this.Win.Lv_GotFocus;
+
+                    //Add doubleclick Event
+                    lst.MouseDoubleClick += this.Win.Template_list_MouseDoubleClick;
+
+                    //Add Context Menu
+                    lst.ContextMenu = this.Win.TemplateContextMenu();
+
+                    //Add Drag&Drop Events
+                    lst.AllowDrop = true;
+                    lst.DragOver += this.Win.Lv_DragOver;
+                    lst.Drop += this.Win.Lv_Drop;
+                    lst.DragLeave += this.Win.Lv_DragLeave;
+
+                    //Save the new Template Set in a file
+                    string jsonnew = JsonConvert.SerializeObject(lst.Items);
+                    File.WriteAllTextAsync(this.Win.Installpath + "\\TemplateSets\\" + Extensions.FirstCharToUpper(lst.Name.Replace("_", " ")) + ".tpl", jsonnew);
                 }
                 else //template set already exists
                 {
-                    this.Win.Add_to_template_set(this.Win.Get_visual_Template_Set_list(this.cmbLibraries.Text), tmp);
+                    ListView lv = this.Win.Get_visual_Template_Set_list(this.cmbLibraries.Text);
+                    List<Template> templatelist = new List<Template>();
+                    // Items cannot be added to while ItemsSource is set, so the templates are
+                    // copied into a new list. Every item must be a Template or the cast throws.
+                    foreach (Template item in lv.Items)
+                    {
+                        templatelist.Add(item);
+                    }
+                    templatelist.Add(tmp);
+                    lv.ItemsSource = null;
+                    lv.ItemsSource = templatelist;
+
+                    //Save Template Set
+                    string jsonnew = JsonConvert.SerializeObject(lv.Items);
+                    File.WriteAllTextAsync(this.Win.Installpath + "\\TemplateSets\\" + Extensions.FirstCharToUpper(lv.Name.Replace("_", " ")) + ".tpl", jsonnew);
                 }
             // Reached only when a library name was given; after the error message the dialog stays
             // open for correction.
