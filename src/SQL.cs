@@ -74,13 +74,13 @@ namespace BPMN_RPA_Studio
             // Relies on installpath already being set by the constructor; sql runs exactly as
             // given.
             string conString = "Data Source=" + installpath + "\\orchestrator.db;";
-            SQLiteConnection con = new SQLiteConnection(conString);
+            using SQLiteConnection con = new SQLiteConnection(conString);
 
             string command = sql; ;
             con.Open();
-            SQLiteCommand cmd = con.CreateCommand();
+            using SQLiteCommand cmd = con.CreateCommand();
             cmd.CommandText = command;
-            SQLiteDataAdapter DB = new SQLiteDataAdapter(cmd);
+            using SQLiteDataAdapter DB = new SQLiteDataAdapter(cmd);
             DataSet DS = new DataSet();
             DB.Fill(dt);
             return dt;
@@ -94,11 +94,11 @@ namespace BPMN_RPA_Studio
         public void RunSQL(string sql)
         {
             string conString = "Data Source=" + installpath + "\\orchestrator.db;";
-            SQLiteConnection con = new SQLiteConnection(conString);
+            using SQLiteConnection con = new SQLiteConnection(conString);
 
             string command = sql; ;
             con.Open();
-            SQLiteCommand cmd = con.CreateCommand();
+            using SQLiteCommand cmd = con.CreateCommand();
             cmd.CommandText = command;
             cmd.ExecuteNonQuery();
             con.Close();
@@ -118,6 +118,7 @@ namespace BPMN_RPA_Studio
             if(reg.GetValue("dbPath") != null)
             {
                 installpath = reg.GetValue("dbPath").ToString();
+                reg.Close();
                 return installpath;
             }
             else
@@ -140,6 +141,7 @@ namespace BPMN_RPA_Studio
                 {
                     // Saved so later runs reuse this folder even if the executable moves.
                     reg.SetValue("dbPath", installpath);
+                    reg.Close();
                 }
                 return installpath;
             }
