@@ -23,7 +23,7 @@ namespace BPMN_RPA_Studio
             // defaults stays inside this block.
             using (Py.GIL())
             {
-                var scope = Py.CreateScope();
+                using var scope = Py.CreateScope();
                 scope.Import("inspect");
                 scope.Import("ast");
                 scope.Import("json");

@@ -44,8 +44,8 @@ namespace BPMN_RPA_Studio
                         }
                     }
                 }
-                // An empty string means no interpreter was found, and Prepare_python then does
-                // nothing.
+                // An empty string means no interpreter was found, and Prepare_python then only
+                // raises its started and ended events.
                 return "";
             }
         }
@@ -93,9 +93,9 @@ namespace BPMN_RPA_Studio
                     // Only this variable and the one below it go to the user scope, so they
                     // persist beyond this process; the rest of the variables apply to the current
                     // process only.
-                    Environment.SetEnvironmentVariable("TCLLIBPATH ", tcl_directory, EnvironmentVariableTarget.User);
-                    Environment.SetEnvironmentVariable("TCL_LIBRARY  ", tcl_directory, EnvironmentVariableTarget.User);
-                    Environment.SetEnvironmentVariable("TK_LIBRARY  ", tcl_directory, EnvironmentVariableTarget.Process);
+                    Environment.SetEnvironmentVariable("TCLLIBPATH", tcl_directory, EnvironmentVariableTarget.User);
+                    Environment.SetEnvironmentVariable("TCL_LIBRARY", tcl_directory, EnvironmentVariableTarget.User);
+                    Environment.SetEnvironmentVariable("TK_LIBRARY", tcl_directory, EnvironmentVariableTarget.Process);
                     Environment.SetEnvironmentVariable("LD_LIBRARY_PATH", tcl_directory, EnvironmentVariableTarget.Process);
 
                     //Set PYTHONPATH
@@ -114,12 +114,12 @@ namespace BPMN_RPA_Studio
                     // The home, the path and the DLL must all be set before this point, since the
                     // engine reads them when it starts.
                     PythonEngine.Initialize();
-
-                    // The ended event fires only on success; an early return or an exception
-                    // leaves the started event unpaired.
-                    OnBackgroundProcessEnded(new StepEventArgs());
                 }
             }
+
+            // Also raised when no interpreter is found; an exception leaves the started event
+            // unpaired.
+            OnBackgroundProcessEnded(new StepEventArgs());
         }
 
         /// <summary>

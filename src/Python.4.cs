@@ -37,11 +37,10 @@ namespace BPMN_RPA_Studio
                 {
                     //add the folders of the PYTHONPATH to sys.path, when not yet included
                     string path = System.Environment.GetEnvironmentVariable("PYTHONPATH");
-                    // If PYTHONPATH is not set, GetEnvironmentVariable returns null and this Split
-                    // throws a NullReferenceException before anything is imported.
-                    string[] folders = path.Split(";");
+                    // Without a PYTHONPATH there are no folders to add.
+                    string[] folders = path?.Split(";") ?? new string[0];
 
-                    PyModule scope = Py.CreateScope();
+                    using PyModule scope = Py.CreateScope();
 
                     var result = "";
                     dynamic sys = scope.Import("sys");
@@ -55,32 +54,33 @@ namespace BPMN_RPA_Studio
                         }
                     }
 
-                    // These imports rely on sys.path already holding the PYTHONPATH folders added
-                    // above.
-                    dynamic rpa = scope.Import("BPMN_RPA.WorkflowEngine");
-                    dynamic code = scope.Import("BPMN_RPA.Scripts.Code");
-                    dynamic db = code.Code();
                     dynamic WorkflowEngine = null;
 
-                    //create - or access - the Workflow
-                    if (input.Length == 0)
-                    {
-                        WorkflowEngine = rpa.WorkflowEngine();
-                    }
-                    else
-                    {
-                        WorkflowEngine = rpa.WorkflowEngine(input);
-                    }
-
-                    //open the Json document and get the flow
-                    dynamic jobject = WorkflowEngine.open(filename);
-                    dynamic flow = WorkflowEngine.get_flow(jobject);
-                    
                     // ErrorArgs is replaced by each step's args, so an error is reported against
                     // the step that was running when it was raised.
                     ErrorArgs = new StepEventArgs();
                     try
                     {
+                        // These imports rely on sys.path already holding the PYTHONPATH folders added
+                        // above.
+                        dynamic rpa = scope.Import("BPMN_RPA.WorkflowEngine");
+                        dynamic code = scope.Import("BPMN_RPA.Scripts.Code");
+                        dynamic db = code.Code();
+
+                        //create - or access - the Workflow
+                        if (input.Length == 0)
+                        {
+                            WorkflowEngine = rpa.WorkflowEngine();
+                        }
+                        else
+                        {
+                            WorkflowEngine = rpa.WorkflowEngine(input);
+                        }
+
+                        //open the Json document and get the flow
+                        dynamic jobject = WorkflowEngine.open(filename);
+                        dynamic flow = WorkflowEngine.get_flow(jobject);
+
                         dynamic keepstep = null;
                         dynamic lastresult = null;
 
@@ -231,18 +231,17 @@ namespace BPMN_RPA_Studio
                                                 {
                                                 }
                                             }
-                                        }
 
-                                        // Only the last key from the loop is stored in retn,
-                                        // together with whatever db.properties holds at that
-                                        // point.
-                                        if (act != "")
-                                        {
-                                            if (retn.ContainsKey(act))
+                                            // Each key is stored in retn together with what
+                                            // db.properties holds for it.
+                                            if (act != "")
                                             {
-                                                retn.Remove(act);
+                                                if (retn.ContainsKey(act))
+                                                {
+                                                    retn.Remove(act);
+                                                }
+                                                retn.Add(act, Jobject_to_object(JsonConvert.DeserializeObject(db.properties.ToString())));
                                             }
-                                            retn.Add(act, Jobject_to_object(JsonConvert.DeserializeObject(db.properties.ToString())));
                                         }
                                     }
                                     catch
@@ -271,8 +270,11 @@ namespace BPMN_RPA_Studio
                     }
                     catch (PythonException ex)
                     {
-                        // Reads the engine's db error before the message is reported.
-                        string dbvariable = WorkflowEngine.db.error;
+                        // Reads the engine's db error before the message is reported; the engine
+                        // is still null when loading failed.
+                        string dbvariable = WorkflowEngine?.db.error;
+                        // Raised here too, so a failure while loading also ends the busy state.
+                        OnBackgroundProcessEnded(new StepEventArgs());
                         string msg = ex.Message;
 
                         ErrorArgs.Results = msg;

@@ -82,9 +82,10 @@ namespace BPMN_RPA_Studio
 
                 // A scope passed in by the caller is reused. Its "steps" and "retn" names are
                 // overwritten.
+                using PyModule created = scope == null ? Py.CreateScope() : null;
                 if (scope == null)
                 {
-                    scope = Py.CreateScope();
+                    scope = created;
                 }
 
                 //pass elements as objects

@@ -37,7 +37,7 @@ namespace BPMN_RPA_Studio
             // the Python call returns.
             using (gil)
             {
-                PyModule scope = Py.CreateScope();
+                using PyModule scope = Py.CreateScope();
                 dynamic sys = scope.Import("BPMN_RPA.Scripts.Code");
                 dynamic test = sys.Code();
                 test.create_flow_script(flowfile, folder, input1);
@@ -47,10 +47,10 @@ namespace BPMN_RPA_Studio
 
         public void SetRegKey(string pythonpath)
         {
-            RegistryKey currentUserKey = Registry.CurrentUser.OpenSubKey("Software", true);
+            using RegistryKey currentUserKey = Registry.CurrentUser.OpenSubKey("Software", true);
             // CreateSubKey opens the key if it already exists, so calling this again simply
             // overwrites PythonPath.
-            RegistryKey myAppKey = currentUserKey.CreateSubKey("BPMN_RPA");
+            using RegistryKey myAppKey = currentUserKey.CreateSubKey("BPMN_RPA");
             myAppKey.SetValue("PythonPath", pythonpath);
         }
 
@@ -110,10 +110,9 @@ namespace BPMN_RPA_Studio
             {
                 if (name.StartsWith(x))
                 {
-                    // Replace removes every occurrence of the prefix, not only the leading one.
-                    // The loop goes on after a match, so "get_" followed by "get" can strip more
-                    // than once.
-                    name = name.Replace(x, "");
+                    // Only the leading prefix is removed. The loop goes on after a match, so
+                    // "get_" followed by "get" can strip more than once.
+                    name = name.Substring(x.Length);
                 }
             }
             // An input of "get_name" gives "%name%".
@@ -180,14 +179,15 @@ namespace BPMN_RPA_Studio
             Dictionary<string, object> result = new Dictionary<string, object>();
             foreach (var item in attr)
             {
+                // Each element is keyed by its index, "[0]", "[1]" and so on.
+                string key = string.Format("[{0}]", result.Count);
                 if (item.GetType() == typeof(Newtonsoft.Json.Linq.JObject))
                 {
                     Dictionary<string, object> itemsresult = Jobject_to_object(item as JObject);
-                    // Every array element is added under the same key, so a second object or array
-                    // in the array throws on the duplicate key; scalar elements are skipped.
-                    result.Add(name, itemsresult);
+                    result.Add(key, itemsresult);
                 }
-                if (item.GetType() == typeof(Newtonsoft.Json.Linq.JArray)) result.Add(name, Jobject_to_List(item as JArray, name));
+                else if (item.GetType() == typeof(Newtonsoft.Json.Linq.JArray)) result.Add(key, Jobject_to_List(item as JArray, name));
+                else result.Add(key, (item as JValue)?.Value);
 
             }
             return result;

@@ -80,6 +80,10 @@ public class PythonRuleTests
         Assert.Equal("d", Assert.IsType<Dictionary<string, object>>(objects[0]["b"])["c"]);
         Assert.Null(objects[1]["e"]);
 
+        var items = (Dictionary<string, object>)Assert.Single(python.Get_python_output("""["{\"a\": {\"items\": [{\"x\": 1}, {\"x\": 2}, 3]}}"]"""))["a"];
+        var list = Assert.IsType<Dictionary<string, object>>(items["items"]);
+        Assert.Equal(new object[] { 1L, 2L, 3L }, new object[] { ((Dictionary<string, object>)list["[0]"])["x"], ((Dictionary<string, object>)list["[1]"])["x"], list["[2]"] });
+
         var text = Assert.Single(python.Get_python_output("12:00:01: start 12:00:02: end"));
         Assert.Equal("\n12:00:01: start \n12:00:02: end", text["value"]);
 
