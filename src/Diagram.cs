@@ -660,13 +660,13 @@ namespace BPMN_RPA_Studio
                         if (step.ContainsKey("node"))
                         {
                             var attrib = step["node"] as Dictionary<string, object>;
-                            // Direct double casts require that Json.NET produced doubles. A whole
-                            // number such as 70 is read as a long, and this cast throws.
-                            node.OffsetX = (double)attrib["offsetx"];
-                            node.OffsetY = (double)attrib["offsety"];
-                            node.RotateAngle = (double)attrib["rotateangle"];
-                            node.UnitWidth = (double)attrib["unitwidth"];
-                            node.UnitHeight = (double)attrib["unitheight"];
+                            // Json.NET reads a whole number such as 70 as a long, so the values are
+                            // converted rather than cast.
+                            node.OffsetX = Convert.ToDouble(attrib["offsetx"]);
+                            node.OffsetY = Convert.ToDouble(attrib["offsety"]);
+                            node.RotateAngle = Convert.ToDouble(attrib["rotateangle"]);
+                            node.UnitWidth = Convert.ToDouble(attrib["unitwidth"]);
+                            node.UnitHeight = Convert.ToDouble(attrib["unitheight"]);
                             node.ZIndex = Convert.ToInt32(attrib["zindex"]);
                         }
                         else
@@ -943,7 +943,7 @@ namespace BPMN_RPA_Studio
                     {
                         if (!((StepConnector)conn).step.ContainsKey("source"))
                         {
-                            ((StepConnector)conn).step.Add("source", ((StepShape)((StepConnector)conn).SourceNode).ID.ToString());
+                            ((StepConnector)conn).step.Add("source", ((StepShape)((StepConnector)conn).SourceNode)?.ID.ToString() ?? "");
                         }
                         else
                         {
@@ -955,7 +955,7 @@ namespace BPMN_RPA_Studio
 
                         if (!((StepConnector)conn).step.ContainsKey("target"))
                         {
-                            ((StepConnector)conn).step.Add("target", ((StepShape)((StepConnector)conn).TargetNode).ID.ToString());
+                            ((StepConnector)conn).step.Add("target", ((StepShape)((StepConnector)conn).TargetNode)?.ID.ToString() ?? "");
                         }
                         else
                         {
@@ -1045,13 +1045,13 @@ namespace BPMN_RPA_Studio
                     {
                         if (item.Value is string)
                         {
-                            if (((string)item.Value).StartsWith("%") && ((string)item.Value).StartsWith("%"))
+                            if (((string)item.Value).StartsWith("%") && ((string)item.Value).IndexOf("%", 1) > 0)
                             {
                                 var l = item.Value.ToString();
                                 // Substring(start, length) uses the second '%' index as a length.
                                 // That is only correct because the first '%' is at index 0. For
                                 // "%abc%" it takes "%abc" and then appends "%". A value with no
-                                // second '%' throws, and the catch below ends the whole scan.
+                                // second '%' is skipped above.
                                 l = l.Substring(l.IndexOf("%"), l.IndexOf("%", l.IndexOf("%") + 1)) + "%";
                                 // Values containing indexing or member access such as "%a[0]%" or
                                 // "%a.b%" are not collected as plain variables.
@@ -1099,7 +1099,7 @@ namespace BPMN_RPA_Studio
         {
             // The reader stops after the encoded string, so anything after it in the file is
             // ignored.
-            FileStream writer = File.Open(filename, FileMode.Open);
+            using FileStream writer = File.Open(filename, FileMode.Open);
 
             // stored layout: 17 byte stream header, record type, object id, length-prefixed string
             BinaryReader reader = new BinaryReader(writer, Encoding.UTF8, true);
@@ -1706,7 +1706,7 @@ namespace BPMN_RPA_Studio
         private void Diagram_ItemAdded(object sender, ItemAddedEventArgs args)
         {
             DiagramItemAddedEventArgs e = new DiagramItemAddedEventArgs();
-            e.AddedItem = sender;
+            e.AddedItem = args.Item;
 
             // Pasted shapes get a new id and a copy of the source step. Sharing the dictionary
             // would let edits to one shape change the other.

@@ -70,8 +70,8 @@ namespace BPMN_RPA_Studio
 
         public static string RemoveFirstAndLastCharacter(this string mystr)
         {
-            // Only the first character is removed: "abc" yields "bc".
-            return mystr.Substring(1, mystr.Length - 1);
+            // "abc" yields "b".
+            return mystr.Substring(1, mystr.Length - 2);
         }
 
         public static string RemoveLastCharacter(this string mystr)
@@ -82,10 +82,8 @@ namespace BPMN_RPA_Studio
 
         public static void ShowOnCenterParent(this Window win, Window parent)
         {
-            // Places the window at half the parent's size, measured from the screen origin, not
-            // relative to the parent's position.
-            win.Left = parent.Width / 2;
-            win.Top = parent.Height / 2;
+            win.Left = parent.Left + (parent.Width - win.Width) / 2;
+            win.Top = parent.Top + (parent.Height - win.Height) / 2;
         }
 
         public static Dictionary<string, object> ToDictionary(this Template template)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -581,6 +582,11 @@ namespace BPMN_RPA_Studio
             rename.ShowDialog();
             if (string.IsNullOrEmpty(rename.NewName))
                 return;
+            if (!Regex.IsMatch(rename.NewName, @"^[\p{L}_][\p{L}\p{Nd}_ ]*$"))
+            {
+                MessageBox.Show("A Library name starts with a letter and holds only letters, digits, spaces and underscores.", "Library name not valid", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             File.Delete(Template_set_file(lv));
             DockingManager.SetHeader(lv, rename.NewName);
             lv.Name = rename.NewName.Replace(" ", "_");

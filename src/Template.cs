@@ -288,7 +288,7 @@ namespace BPMN_RPA_Studio
                 label = "Parallel Gateway",
                 name = null,
                 type = "Parallel Gateway",
-                icon = "exclusive gateway",
+                icon = "parallel gateway",
                 category = "Main"
             };
             templates.Add(template);

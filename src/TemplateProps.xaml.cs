@@ -161,7 +161,7 @@ namespace BPMN_RPA_Studio
         {
             if (item is KeyValuePair<string, object> || item is KeyValuePair<string, string>)
             {
-                var kv = (KeyValuePair<string, object>)item;
+                var kv = item is KeyValuePair<string, string> text ? new KeyValuePair<string, object>(text.Key, text.Value) : (KeyValuePair<string, object>)item;
                 TreeNode child = new TreeNode();
                 child.Name = kv.Key;
                 child.Value = GetValueAsString(kv.Value);
@@ -289,8 +289,8 @@ namespace BPMN_RPA_Studio
         /// <param name="attr">JArray from deserialized JSON</param>
         private static Dictionary<string, object> Jobject_to_List(Newtonsoft.Json.Linq.JArray attr, string name)
         {
-            // Only the first object element is kept, and scalar elements are dropped. For example,
-            // [{"x":1},{"x":2}] named "items" gives {"items": {"x":1}}.
+            // Only the first object or array element is kept, and scalar elements are dropped. For
+            // example, [{"x":1},{"x":2}] named "items" gives {"items": {"x":1}}.
             Dictionary<string, object> attrs = new Dictionary<string, object>();
             foreach (var pair in attr)
             {
@@ -300,7 +300,7 @@ namespace BPMN_RPA_Studio
                     if (!attrs.ContainsKey(name))
                         attrs.Add(name, temp);
                 }
-                if (pair.GetType() == typeof(Newtonsoft.Json.Linq.JArray))
+                if (pair.GetType() == typeof(Newtonsoft.Json.Linq.JArray) && !attrs.ContainsKey(name))
                     attrs.Add(name, Jobject_to_List(pair as Newtonsoft.Json.Linq.JArray, name));
             }
 

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -38,6 +40,12 @@ namespace BPMN_RPA_Studio
             {
                 MessageBox.Show("Cannot add the Shape. No Library name given.", "Library name missing", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+            // The library name becomes a WPF element name, which starts with a letter or an
+            // underscore and holds only letters, digits and underscores.
+            else if (!Regex.IsMatch(this.cmbLibraries.Text, @"^[\p{L}_][\p{L}\p{Nd}_ ]*$"))
+            {
+                MessageBox.Show("Cannot add the Shape. A Library name starts with a letter and holds only letters, digits, spaces and underscores.", "Library name not valid", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             else
             {
                 List<Template> list = new List<Template>();
@@ -53,8 +61,9 @@ namespace BPMN_RPA_Studio
 
                 list.Add(tmp);
 
-                // Contains is an exact, case-sensitive match against the list sorted at
-                // construction, so a name differing only in case starts a new library.
+                // A name that differs from a library only in case names that library, since both
+                // map to the same file.
+                this.cmbLibraries.Text = this.Sets.Find(set => string.Equals(set, this.cmbLibraries.Text, StringComparison.OrdinalIgnoreCase)) ?? this.cmbLibraries.Text;
                 if (!this.Sets.Contains(this.cmbLibraries.Text))
                 {
                     //Create a new ListView containing newtemplate
@@ -91,7 +100,7 @@ namespace BPMN_RPA_Studio
 
                     //Save the new Template Set in a file
                     string jsonnew = JsonConvert.SerializeObject(lst.Items);
-                    File.WriteAllTextAsync(this.Win.Installpath + "\\TemplateSets\\" + Extensions.FirstCharToUpper(lst.Name.Replace("_", " ")) + ".tpl", jsonnew);
+                    Save(this.Win.Installpath + "\\TemplateSets\\" + Extensions.FirstCharToUpper(lst.Name.Replace("_", " ")) + ".tpl", jsonnew);
                 }
                 else //template set already exists
                 {
@@ -109,11 +118,23 @@ namespace BPMN_RPA_Studio
 
                     //Save Template Set
                     string jsonnew = JsonConvert.SerializeObject(lv.Items);
-                    File.WriteAllTextAsync(this.Win.Installpath + "\\TemplateSets\\" + Extensions.FirstCharToUpper(lv.Name.Replace("_", " ")) + ".tpl", jsonnew);
+                    Save(this.Win.Installpath + "\\TemplateSets\\" + Extensions.FirstCharToUpper(lv.Name.Replace("_", " ")) + ".tpl", jsonnew);
                 }
             // Reached only when a library name was given; after the error message the dialog stays
             // open for correction.
             this.Close();
+            }
+        }
+
+        private void Save(string file, string json)
+        {
+            try
+            {
+                File.WriteAllText(file, json);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("The Library was not saved: " + ex.Message, "Library not saved", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }
