@@ -39,12 +39,12 @@ namespace BPMN_RPA_Studio
             lstRepo.ItemsSource = null;
           
             List<GitListItem> branches = new List<GitListItem>();
-            // An initial commit has no parent, so First() throws; the empty catch turns that, or
-            // any Git error, into the "no files" warning.
+            // An initial commit has no parent and is compared with an empty tree. A Git error is
+            // shown; a repository without commits gives the "no files" warning.
             try
             {
                 Tree NewTree = git.repo.Head.Tip.Tree;
-                Tree OldTree = git.repo.Head.Tip.Parents.First().Tree;
+                Tree OldTree = git.repo.Head.Tip.Parents.FirstOrDefault()?.Tree;
                 Patch NewPatch = git.repo.Diff.Compare<Patch>(OldTree, NewTree, new CompareOptions { IncludeUnmodified = true });
 
                 LibGit2Sharp.Commit commit = git.repo.Head.Tip;
@@ -64,6 +64,11 @@ namespace BPMN_RPA_Studio
                     }
 
                 }
+            }
+            catch (LibGit2SharpException ex)
+            {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
             catch { }
 

@@ -43,7 +43,7 @@ namespace BPMN_RPA_Studio {
 			// The stored URL gets one trailing separator, a backslash when it holds backslashes (a
 			// local path), so the repository name can be appended directly.
 			Credentials.Default.GitUrl = Credentials.Default.GitUrl.TrimEnd('/') + "/";
-			if (Credentials.Default.GitUrl.Contains(@"\")) Credentials.Default.GitUrl = Credentials.Default.GitUrl.TrimEnd('\\') + @"\";
+			if (Credentials.Default.GitUrl.Contains(@"\")) Credentials.Default.GitUrl = Credentials.Default.GitUrl.TrimEnd('/', '\\') + @"\";
 
 			// Built from the stored settings, not from the gitUrl and gitRepoName arguments.
 			source_url = Credentials.Default.GitUrl + Credentials.Default.GitRepo.Replace(".git", "") + ".git";
@@ -88,6 +88,7 @@ namespace BPMN_RPA_Studio {
 						Username = Credentials.Default.GitUser
 					});
 				var repoPath = Repository.Clone(source_url, LocalDir, co);
+				repo = new Repository(repoPath);
 				using (var localrepo = new Repository(repoPath)) {
 					foreach (LibGit2Sharp.Commit c in localrepo.Commits)
 						Console.WriteLine("{0} by {1}", c.Id.ToString(7), c.Author.Name);
@@ -100,8 +101,8 @@ namespace BPMN_RPA_Studio {
 					MessageBox.Show(e.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 				});
 			}
-			// repo was set in the constructor and stays null right after a first clone, so the
-			// branch name is saved only when the repository already existed.
+			// repo is set by the constructor or by the clone above; it stays null when the clone
+			// failed.
 			if (repo != null) { 
 				Credentials.Default.BranchName = repo.Branches.First().FriendlyName;
 				Credentials.Default.Save();
@@ -152,7 +153,7 @@ namespace BPMN_RPA_Studio {
 					// Switching to another branch pulls it in before the commit, so the commit
 					// goes onto the updated branch.
 					if (branch.FriendlyName != repo.Head.FriendlyName) {
-						repo.CreateBranch(branch.FriendlyName);
+						if (repo.Branches[branch.FriendlyName] == null) repo.CreateBranch(branch.FriendlyName);
 						Commands.Checkout(repo, branch); 
 
 						var po = new PullOptions();

@@ -33,10 +33,10 @@ namespace BPMN_RPA_Studio
         }
         public void TruncateCommits(string repositoryPath, int maximumCommitCount)
         {
-            IRepository repository = new Repository(repositoryPath);
+            using IRepository repository = new Repository(repositoryPath);
             int commitCount = 0;
             string currentInitialCommitSHA = null;
-            foreach (LibGit2Sharp.Commit commit in repository.Head.Commits)
+            foreach (LibGit2Sharp.Commit commit in repository.Commits.QueryBy(new CommitFilter { SortBy = CommitSortStrategies.Topological }))
             {
                 commitCount = commitCount + 1;
                 // With a maximum of 3, the third commit from HEAD becomes the new root, so three
@@ -95,7 +95,7 @@ namespace BPMN_RPA_Studio
             LibGit2Sharp.Commit commit = null;
             Dictionary<string, GitObject> gitObjectDeleteList = new Dictionary<string, GitObject>();
 
-            foreach (LibGit2Sharp.Commit currentCommit in repository.Head.Commits)
+            foreach (LibGit2Sharp.Commit currentCommit in repository.Commits.QueryBy(new CommitFilter { SortBy = CommitSortStrategies.Topological }))
             {
                 if (commit != null)
                 {
@@ -130,11 +130,11 @@ namespace BPMN_RPA_Studio
                     DeleteGitBlob(repositoryPath, reference.TargetIdentifier);
                 }
             }
-            // Tags that point at a deleted commit are removed so they do not point at a missing
-            // object.
+            // Tags that point at a deleted commit, directly or through an annotated tag object,
+            // are removed so they do not point at a missing object.
             foreach (Reference reference in repository.Refs.FromGlob("refs/tags/*"))
             {
-                if (gitObjectDeleteList.ContainsKey(reference.TargetIdentifier))
+                if (gitObjectDeleteList.ContainsKey((reference.ResolveToDirectReference().Target as TagAnnotation)?.Target.Sha ?? reference.TargetIdentifier))
                 {
                     repository.Refs.Remove(reference);
                 }

@@ -13,9 +13,10 @@ public class RepositoryUtilityTests
         Repository.Init(path);
         using var repo = new Repository(path);
         Directory.CreateDirectory(Path.Combine(path, "flows"));
+        var when = DateTimeOffset.Now;
         for (int i = 1; i <= count; i++)
         {
-            var author = new Signature("Ann", "ann@example.com", DateTimeOffset.Now.AddMinutes(i));
+            var author = new Signature("Ann", "ann@example.com", when);
             File.WriteAllText(Path.Combine(path, "flows", "flow.flw"), "version " + i);
             Commands.Stage(repo, "*");
             repo.Commit("Commit " + i, author, author);
@@ -24,16 +25,19 @@ public class RepositoryUtilityTests
     }
 
     [Fact]
-    public void Truncating_keeps_the_newest_commits_and_makes_the_last_a_root()
+    public void Truncating_commits_of_one_second_keeps_the_newest_makes_the_last_a_root_and_drops_old_tags()
     {
         string path = Repository_with_commits(5);
+        using (var tagged = new Repository(path))
+            tagged.ApplyTag("v1", tagged.Commits.Single(c => c.MessageShort == "Commit 1").Sha, new Signature("Ann", "ann@example.com", DateTimeOffset.Now), "First flow");
 
         new RepositoryUtility().TruncateCommits(path, 3);
 
         using var repo = new Repository(path);
-        var commits = repo.Head.Commits.ToList();
+        var commits = repo.Commits.QueryBy(new CommitFilter { SortBy = CommitSortStrategies.Topological }).ToList();
         Assert.Equal(new[] { "Commit 5", "Commit 4", "Commit 3" }, commits.Select(c => c.MessageShort));
         Assert.Empty(commits.Last().Parents);
+        Assert.Empty(repo.Tags);
     }
 
     [Fact]
