@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -582,7 +581,7 @@ namespace BPMN_RPA_Studio
             rename.ShowDialog();
             if (string.IsNullOrEmpty(rename.NewName))
                 return;
-            if (!Regex.IsMatch(rename.NewName, @"^[\p{L}_][\p{L}\p{Nd}_ ]*$"))
+            if (!NewShapeToLibrary.LibraryName.IsMatch(rename.NewName))
             {
                 MessageBox.Show("A Library name starts with a letter and holds only letters, digits, spaces and underscores.", "Library name not valid", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;

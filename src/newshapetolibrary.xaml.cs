@@ -17,6 +17,9 @@ namespace BPMN_RPA_Studio
     {
         public List<string> Sets;
         public MainWindow Win;
+        // The library name becomes a WPF element name, which starts with a letter or an
+        // underscore and holds only letters, digits and underscores.
+        public static readonly Regex LibraryName = new Regex(@"^[\p{L}_][\p{L}\p{Nd}_ ]*$");
 
         public NewShapeToLibrary(MainWindow main)
         {
@@ -40,9 +43,7 @@ namespace BPMN_RPA_Studio
             {
                 MessageBox.Show("Cannot add the Shape. No Library name given.", "Library name missing", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            // The library name becomes a WPF element name, which starts with a letter or an
-            // underscore and holds only letters, digits and underscores.
-            else if (!Regex.IsMatch(this.cmbLibraries.Text, @"^[\p{L}_][\p{L}\p{Nd}_ ]*$"))
+            else if (!LibraryName.IsMatch(this.cmbLibraries.Text))
             {
                 MessageBox.Show("Cannot add the Shape. A Library name starts with a letter and holds only letters, digits, spaces and underscores.", "Library name not valid", MessageBoxButton.OK, MessageBoxImage.Error);
             }
