@@ -15,6 +15,7 @@ using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 namespace BPMN_RPA_Studio
 {
+    // Python Functions
     public partial class Python
     {
      

@@ -1,7 +1,0 @@
-namespace BPMN_RPA_Studio
-{
-    // Python Functions
-    public partial class Python
-    {
-    }
-}
