@@ -201,7 +201,7 @@ namespace BPMN_RPA_Studio
         public FlowchartLayout DiagramLayout;
         public LayoutManager DiagramLayoutManager;
         public SfDiagram DiagramMain;
-        public bool IsDirtyFolw;
+        public bool IsDirtyFlow;
         public Point Middle;
         public NodeCollection Nc;
         public PropertyGrid PropGrid;
@@ -225,7 +225,7 @@ namespace BPMN_RPA_Studio
             propGrid.ValueChanged += Propgrid_ValueChanged;
             ((IGraphInfo)DiagramMain.Info).ItemSelectedEvent += Diagram_ItemSelectedEvent;
             ((IGraphInfo)DiagramMain.Info).ItemAdded += Diagram_ItemAdded;
-            ((IGraphInfo)DiagramMain.Info).NodeChangedEvent += Diagram_NodeChangedEvent1;
+            ((IGraphInfo)DiagramMain.Info).NodeChangedEvent += Diagram_NodeChangedEvent;
 
             DiagramMain.Nodes = new NodeCollection();
             Nc = new NodeCollection();
@@ -312,7 +312,7 @@ namespace BPMN_RPA_Studio
 
         public StepShape Add_shape(string shapeType, string text, Dictionary<string, object> step)
         {
-            IsDirtyFolw = true;
+            IsDirtyFlow = true;
             StepShape node = null;
 
             if (step.ContainsKey("name"))
@@ -798,10 +798,10 @@ namespace BPMN_RPA_Studio
                 var temp_nexts = new List<StepShape>();
                 for (int i = 0; i < nexts.Count; i++)
                 {
-                    StepShape nexstep = nexts[i];
-                    if (!steps.Contains(nexstep.step) && nexstep.IsSelected)
-                        steps.Add(nexstep.step);
-                    temp_nexts = temp_nexts.Concat(Get_next_steps(nexstep)).ToList();
+                    StepShape nextstep = nexts[i];
+                    if (!steps.Contains(nextstep.step) && nextstep.IsSelected)
+                        steps.Add(nextstep.step);
+                    temp_nexts = temp_nexts.Concat(Get_next_steps(nextstep)).ToList();
                 }
                 nexts = temp_nexts;
             }
@@ -1023,10 +1023,10 @@ namespace BPMN_RPA_Studio
                 var temp_nexts = new List<StepShape>();
                 for (int i = 0; i < nexts.Count; i++)
                 {
-                    StepShape nexstep = nexts[i];
-                    if (!steps.Contains(nexstep.step))
-                        steps.Add(nexstep.step);
-                    temp_nexts = temp_nexts.Concat(Get_next_steps(nexstep)).ToList();
+                    StepShape nextstep = nexts[i];
+                    if (!steps.Contains(nextstep.step))
+                        steps.Add(nextstep.step);
+                    temp_nexts = temp_nexts.Concat(Get_next_steps(nextstep)).ToList();
                 }
                 nexts = temp_nexts;
             }
@@ -1769,7 +1769,7 @@ namespace BPMN_RPA_Studio
             }
         }
 
-        private void Diagram_NodeChangedEvent1(object sender, ChangeEventArgs<object, NodeChangedEventArgs> args)
+        private void Diagram_NodeChangedEvent(object sender, ChangeEventArgs<object, NodeChangedEventArgs> args)
         {
             // Keeps the start event level with the first task: when that target moves, start
             // follows it vertically.
@@ -1853,7 +1853,7 @@ namespace BPMN_RPA_Studio
 
         private void OnItemAdded(DiagramItemAddedEventArgs e)
         {
-            IsDirtyFolw = true;
+            IsDirtyFlow = true;
             EventHandler<DiagramItemAddedEventArgs> handler = ItemAdded;
             handler?.Invoke(this, e);
         }
@@ -1865,7 +1865,7 @@ namespace BPMN_RPA_Studio
             { }
             else
                 handler(this, e);
-            IsDirtyFolw = true;
+            IsDirtyFlow = true;
         }
 
         protected virtual void OnNodeChanged(NodeChangedEventArgs e)
@@ -1875,7 +1875,7 @@ namespace BPMN_RPA_Studio
             { }
             else
                 handler(this, e);
-            IsDirtyFolw = true;
+            IsDirtyFlow = true;
         }
 
         private void Propgrid_ValueChanged(object sender, Syncfusion.Windows.PropertyGrid.ValueChangedEventArgs args)

@@ -38,7 +38,7 @@ namespace BPMN_RPA_Studio
         {
             lstRepo.ItemsSource = null;
           
-            List<GitListItem> branches = new List<GitListItem>();
+            List<GitListItem> items = new List<GitListItem>();
             // An initial commit has no parent and is compared with an empty tree. A Git error is
             // shown; a repository without commits gives the "no files" warning.
             try
@@ -59,7 +59,7 @@ namespace BPMN_RPA_Studio
                         // Every row carries the message, author and date of the HEAD commit, not
                         // of the commit that last touched that file.
                         GitListItem myitem = new GitListItem(c.Path, c.Status.ToString(), commit.Message, commit.Author.Name, commit.Author.When.ToString("dd-MM-yyyy HH:mm:ss"));
-                        branches.Add(myitem);
+                        items.Add(myitem);
 
                     }
 
@@ -73,12 +73,12 @@ namespace BPMN_RPA_Studio
             catch { }
 
 
-            if (branches.Count == 0)
+            if (items.Count == 0)
             {
                 MessageBox.Show("No BPMN-RPA files found in this repository.", "No BPMN-RPA files", MessageBoxButton.OK, MessageBoxImage.Warning);
               
             }
-            else lstRepo.ItemsSource = branches;
+            else lstRepo.ItemsSource = items;
         }
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
@@ -89,12 +89,12 @@ namespace BPMN_RPA_Studio
 
             if (ofd.ShowDialog() == true)
             {
-                Commit aa = new Commit();
-                aa.label.Content = "Comments:";
-                aa.ShowDialog();
+                Commit comments = new Commit();
+                comments.label.Content = "Comments:";
+                comments.ShowDialog();
                 string message = "Updated " + ofd.FileName;
                 // If the dialog leaves NewName null, the default "Updated <path>" message is used.
-                if (aa.NewName != null) message = aa.NewName;
+                if (comments.NewName != null) message = comments.NewName;
                 // The wait cursor is set here and never reset in this window.
                 Application.Current.Dispatcher.Invoke(() => Mouse.OverrideCursor = Cursors.Wait);
                 if (git.repo != null) git.CommitChanges(Properties.Settings.Default.GitUser, Properties.Settings.Default.GitEmail, ofd.FileName, message, false);

@@ -8,7 +8,7 @@ using System.Windows.Input;
 using BPMN_RPA_Studio;
 using System.Windows.Threading;
 
-using Credentials = BPMN_RPA_Studio.Properties.Settings;
+using Settings = BPMN_RPA_Studio.Properties.Settings;
 using Handlers = LibGit2Sharp.Handlers;
 namespace BPMN_RPA_Studio {
 	/// <summary>
@@ -42,11 +42,11 @@ namespace BPMN_RPA_Studio {
 
 			// The stored URL gets one trailing separator, a backslash when it holds backslashes (a
 			// local path), so the repository name can be appended directly.
-			Credentials.Default.GitUrl = Credentials.Default.GitUrl.TrimEnd('/') + "/";
-			if (Credentials.Default.GitUrl.Contains(@"\")) Credentials.Default.GitUrl = Credentials.Default.GitUrl.TrimEnd('/', '\\') + @"\";
+			Settings.Default.GitUrl = Settings.Default.GitUrl.TrimEnd('/') + "/";
+			if (Settings.Default.GitUrl.Contains(@"\")) Settings.Default.GitUrl = Settings.Default.GitUrl.TrimEnd('/', '\\') + @"\";
 
 			// Built from the stored settings, not from the gitUrl and gitRepoName arguments.
-			source_url = Credentials.Default.GitUrl + Credentials.Default.GitRepo.Replace(".git", "") + ".git";
+			source_url = Settings.Default.GitUrl + Settings.Default.GitRepo.Replace(".git", "") + ".git";
 			LocalDir = InstallDir + @"\Git";
 			if (!Directory.Exists(LocalDir)) {
 				Directory.CreateDirectory(LocalDir);
@@ -80,12 +80,12 @@ namespace BPMN_RPA_Studio {
 
 			try {
 				var co = new CloneOptions();
-				var pbkdf = new AesCrypto();
-				var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
+				var crypto = new AesCrypto();
+				var pwd = crypto.Decrypt("", Settings.Default.GitPwd);
 				co.FetchOptions.CredentialsProvider = new Handlers.CredentialsHandler(
 					(_url, _user, _cred) => new UsernamePasswordCredentials {
 						Password = pwd,
-						Username = Credentials.Default.GitUser
+						Username = Settings.Default.GitUser
 					});
 				var repoPath = Repository.Clone(source_url, LocalDir, co);
 				repo = new Repository(repoPath);
@@ -104,8 +104,8 @@ namespace BPMN_RPA_Studio {
 			// repo is set by the constructor or by the clone above; it stays null when the clone
 			// failed.
 			if (repo != null) { 
-				Credentials.Default.BranchName = repo.Branches.First().FriendlyName;
-				Credentials.Default.Save();
+				Settings.Default.BranchName = repo.Branches.First().FriendlyName;
+				Settings.Default.Save();
 			}
 		}
 
@@ -157,13 +157,13 @@ namespace BPMN_RPA_Studio {
 						Commands.Checkout(repo, branch); 
 
 						var po = new PullOptions();
-						var pbkdf = new AesCrypto();
-						var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
+						var crypto = new AesCrypto();
+						var pwd = crypto.Decrypt("", Settings.Default.GitPwd);
 						po.FetchOptions = new FetchOptions {
 							CredentialsProvider = new Handlers.CredentialsHandler(
 							(_url, _user, _cred) => new UsernamePasswordCredentials {
 								Password = pwd,
-								Username = Credentials.Default.GitUser
+								Username = Settings.Default.GitUser
 							})
 						};
 						po.MergeOptions = new MergeOptions {
@@ -200,20 +200,20 @@ namespace BPMN_RPA_Studio {
 			try {
 				// Push the committed changes to the Git Repository
 				var po = new PushOptions();
-				var pbkdf = new AesCrypto();
-				var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
+				var crypto = new AesCrypto();
+				var pwd = crypto.Decrypt("", Settings.Default.GitPwd);
 				po.CredentialsProvider = new Handlers.CredentialsHandler(
 					(_url, _user, _cred) => new UsernamePasswordCredentials {
 						Password = pwd,
-						Username = Credentials.Default.GitUser
+						Username = Settings.Default.GitUser
 					});
 				// Pushes "master", else the first branch; a saved branch name overrides both.
 				var branch = repo.Branches["master"];
 				if(branch == null) {
 					branch = repo.Branches.First();
 				}
-				if(Credentials.Default.BranchName.Length > 0) {
-					branch = repo.Branches[Credentials.Default.BranchName];
+				if(Settings.Default.BranchName.Length > 0) {
+					branch = repo.Branches[Settings.Default.BranchName];
 				}
 				repo.Network.Push(branch, po);
 
@@ -231,14 +231,14 @@ namespace BPMN_RPA_Studio {
 		public void Pull() {
 			try {
 				var po = new PullOptions();
-				var signature = new Signature(Credentials.Default.GitUser, Credentials.Default.GitEmail, DateTimeOffset.Now);
-				var pbkdf = new AesCrypto();
-				var pwd = pbkdf.Decrypt("", Credentials.Default.GitPwd);
+				var signature = new Signature(Settings.Default.GitUser, Settings.Default.GitEmail, DateTimeOffset.Now);
+				var crypto = new AesCrypto();
+				var pwd = crypto.Decrypt("", Settings.Default.GitPwd);
 				po.FetchOptions = new FetchOptions {
 					CredentialsProvider = new Handlers.CredentialsHandler(
 					(_url, _user, _cred) => new UsernamePasswordCredentials {
 						Password = pwd,
-						Username = Credentials.Default.GitUser
+						Username = Settings.Default.GitUser
 					})
 				};
 				po.MergeOptions = new MergeOptions {

@@ -110,7 +110,7 @@ namespace BPMN_RPA_Studio
 
         private bool Ask_to_save()
         {
-            if (!Dg.IsDirtyFolw)
+            if (!Dg.IsDirtyFlow)
                 return true;
             var answer = MessageBox.Show("Save the changes to the flow?", "Save flow", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
             return answer == MessageBoxResult.No || (answer == MessageBoxResult.Yes && Save_flow(false));
@@ -126,7 +126,7 @@ namespace BPMN_RPA_Studio
                 CurrentFile = dialog.FileName;
             }
             Dg.Save_diagram(CurrentFile);
-            Dg.IsDirtyFolw = false;
+            Dg.IsDirtyFlow = false;
             return true;
         }
 
@@ -143,7 +143,7 @@ namespace BPMN_RPA_Studio
             Clear_diagram();
             Dg.Draw_flow(steps);
             CurrentFile = file;
-            Dg.IsDirtyFolw = false;
+            Dg.IsDirtyFlow = false;
         }
 
         private void New_flow()
@@ -152,7 +152,7 @@ namespace BPMN_RPA_Studio
             Dg.Add_start();
             Dg.Move_start_to_middle();
             CurrentFile = "";
-            Dg.IsDirtyFolw = false;
+            Dg.IsDirtyFlow = false;
         }
 
         private void New_Click(object sender, RoutedEventArgs e)

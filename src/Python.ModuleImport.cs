@@ -19,7 +19,7 @@ namespace BPMN_RPA_Studio
 
             List<Template> results = new List<Template>();
 
-            // Python.NET needs the GIL for every Python object, so all use of getter, code and
+            // Python.NET needs the GIL for every Python object, so all use of nodes, code and
             // defaults stays inside this block.
             using (Py.GIL())
             {
@@ -32,35 +32,35 @@ namespace BPMN_RPA_Studio
                 dynamic code = codeModule.Code();
                 // The result is used as a pair: index 0 holds the class nodes and index 1 the
                 // function nodes.
-                dynamic getter = code.get_functions_from_module(module);
+                dynamic nodes = code.get_functions_from_module(module);
 
-                scope.Set("retn", getter);
+                scope.Set("retn", nodes);
 
                 scope.Exec(@"
 totalclasses = len(retn[0])
 totalfunctions = len(retn[1])
 ");
-                int count = scope.Get<int>("totalclasses");
+                int classcount = scope.Get<int>("totalclasses");
                 int functioncount = scope.Get<int>("totalfunctions");
 
                 // The whole path is kept unless it runs through BPMN_RPA\Scripts\. In that case
                 // only the file name is kept, so "...\BPMN_RPA\Scripts\Excel.py" gives "Excel.py".
-                string classname = module.FirstCharToUpper();
+                string modulename = module.FirstCharToUpper();
 
-                if (classname.Contains(@"BPMN_RPA\Scripts\"))
-                    classname = classname.Split(@"\").Last();
+                if (modulename.Contains(@"BPMN_RPA\Scripts\"))
+                    modulename = modulename.Split(@"\").Last();
 
                 // Functions of workflowengine.py get an empty category and module.
-                if (classname.Split(@"\").Last().ToLower() == "workflowengine.py")
-                    classname = "";
+                if (modulename.Split(@"\").Last().ToLower() == "workflowengine.py")
+                    modulename = "";
 
                 // load functions
                 if (functioncount > 0)
                 {
 
-                    foreach (var k in getter[1])
+                    foreach (var functionnode in nodes[1])
                     {
-                        string name = k.name.ToString();
+                        string name = functionnode.name.ToString();
                         string label = "";
                         string desc = "";
 
@@ -76,7 +76,7 @@ totalfunctions = len(retn[1])
 
                         Template template = new Template
                         {
-                            category = classname,
+                            category = modulename,
                             name = name.FirstCharToUpper(),
                             label = name.FirstCharToUpper().Replace("_", " "),
                             type = "shape",
@@ -84,9 +84,9 @@ totalfunctions = len(retn[1])
                             description = desc
                         };
                         template.fields.IsStart = false;
-                        template.fields.module = classname;
+                        template.fields.module = modulename;
 
-                        template.fields.function = k.name.ToString();
+                        template.fields.function = functionnode.name.ToString();
 
                         // For a module-level __init__, label becomes "__init__" so the
                         // default-parameter lookup gets a value. For any other function, label
@@ -106,7 +106,7 @@ totalfunctions = len(retn[1])
                             //read description
                             if (desc.ToLower().Contains("return:") || desc.ToLower().Contains("returns"))
                             {
-                                string outvar = Get_var_Name(k.name.ToString());
+                                string outvar = Get_var_Name(functionnode.name.ToString());
 
                                 template.fields.output_variable = outvar;
                             }
@@ -117,18 +117,18 @@ totalfunctions = len(retn[1])
                         try
                         {
 
-                            dynamic defaults = codeModule.get_default_input_parameters(module, label, k.name.ToString());
+                            dynamic defaults = codeModule.get_default_input_parameters(module, label, functionnode.name.ToString());
 
                             foreach (var args in defaults)
                             {
-                                string f0 = args[0].ToString();
+                                string parameter = args[0].ToString();
 
                                 // self is never exposed as an input field. Every other default is
                                 // stored as a string field named after its parameter.
-                                if (f0 != "self")
+                                if (parameter != "self")
                                 {
                                     var correctedDict = (IDictionary<string, object>)template.fields;
-                                    correctedDict[f0] = args[1].ToString();
+                                    correctedDict[parameter] = args[1].ToString();
                                 }
                             }
                         }
@@ -140,13 +140,13 @@ totalfunctions = len(retn[1])
                     }
                 }
 
-                if (count > 0)
+                if (classcount > 0)
                 {
-                    foreach (var p in getter[0])
+                    foreach (var classnode in nodes[0])
                     {
-                        string p0 = p.name.ToString();
+                        string classname = classnode.name.ToString();
 
-                        foreach (var member in p.body)
+                        foreach (var member in classnode.body)
                         {
                             try
                             {
@@ -159,11 +159,11 @@ totalfunctions = len(retn[1])
                                 // the class is still scanned.
                                 string memberName = member.name.ToString();
 
-                                string desc = code.get_docstring_from_code(module, memberName, "", p0).ToString();
+                                string desc = code.get_docstring_from_code(module, memberName, "", classname).ToString();
 
                                 Template template = new Template
                                 {
-                                    category = p0.FirstCharToUpper().Replace(".py", ""),
+                                    category = classname.FirstCharToUpper().Replace(".py", ""),
                                     name = memberName.FirstCharToUpper().Replace("_", " "),
                                     label = memberName.FirstCharToUpper().Replace("_", " "),
                                     type = "shape",
@@ -171,16 +171,16 @@ totalfunctions = len(retn[1])
                                     description = desc
                                 };
                                 template.fields.IsStart = false;
-                                template.fields.module = classname;
+                                template.fields.module = modulename;
 
                                 // add class
-                                ((IDictionary<string, object>)template.fields)["class"] = p0.FirstCharToUpper().Replace(".py", "");
+                                ((IDictionary<string, object>)template.fields)["class"] = classname.FirstCharToUpper().Replace(".py", "");
 
                                 if (memberName != "__init__")
                                 {
                                     template.fields.function = member.name.ToString();
 
-                                    ((IDictionary<string, object>)template.fields)["class"] = "%" + p0.ToLower().Replace(".py", "") + "%";
+                                    ((IDictionary<string, object>)template.fields)["class"] = "%" + classname.ToLower().Replace(".py", "") + "%";
 
                                     if (desc.ToLower().Contains("return:") || desc.ToLower().Contains("returns"))
                                     {
@@ -192,26 +192,26 @@ totalfunctions = len(retn[1])
                                 else
                                 {
                                     // The constructor template is named after the class. Its
-                                    // output_variable, for example "%excel.py%" for p0 "Excel.py",
+                                    // output_variable, for example "%excel.py%" for classname "Excel.py",
                                     // holds the created instance.
-                                    template.name = "Initialize " + p0.FirstCharToUpper().Replace("_", " ");
-                                    template.fields.output_variable = "%" + p0.ToLower() + "%";
+                                    template.name = "Initialize " + classname.FirstCharToUpper().Replace("_", " ");
+                                    template.fields.output_variable = "%" + classname.ToLower() + "%";
                                     template.label = template.name;
                                 }
 
                                 try
                                 {
 
-                                    dynamic defaults = codeModule.get_default_input_parameters(module, p0, member.name.ToString());
+                                    dynamic defaults = codeModule.get_default_input_parameters(module, classname, member.name.ToString());
 
                                     foreach (var args in defaults)
                                     {
-                                        string f0 = args[0].ToString();
+                                        string parameter = args[0].ToString();
 
-                                        if (f0 != "self")
+                                        if (parameter != "self")
                                         {
                                             var correctedDict = (IDictionary<string, object>)template.fields;
-                                            correctedDict[f0] = args[1].ToString();
+                                            correctedDict[parameter] = args[1].ToString();
                                         }
                                     }
 

@@ -64,8 +64,8 @@ namespace BPMN_RPA_Studio
                         // These imports rely on sys.path already holding the PYTHONPATH folders added
                         // above.
                         dynamic rpa = scope.Import("BPMN_RPA.WorkflowEngine");
-                        dynamic code = scope.Import("BPMN_RPA.Scripts.Code");
-                        dynamic db = code.Code();
+                        dynamic codeModule = scope.Import("BPMN_RPA.Scripts.Code");
+                        dynamic code = codeModule.Code();
 
                         //create - or access - the Workflow
                         if (input.Length == 0)
@@ -208,13 +208,13 @@ namespace BPMN_RPA_Studio
                                                 }
                                             }
 
-                                            dynamic keyexists = "";
+                                            dynamic variable = "";
 
-                                            keyexists = WorkflowEngine.variables.get(act);
+                                            variable = WorkflowEngine.variables.get(act);
 
                                             if (loopvar == null)
                                             {
-                                                db.get_properties(keyexists);
+                                                code.get_properties(variable);
                                             }
                                             else
                                             {
@@ -225,7 +225,7 @@ namespace BPMN_RPA_Studio
 
                                                 try
                                                 {
-                                                    db.get_properties(keyexists.As<object[]>()[ctr]);
+                                                    code.get_properties(variable.As<object[]>()[ctr]);
                                                 }
                                                 catch
                                                 {
@@ -233,14 +233,14 @@ namespace BPMN_RPA_Studio
                                             }
 
                                             // Each key is stored in retn together with what
-                                            // db.properties holds for it.
+                                            // code.properties holds for it.
                                             if (act != "")
                                             {
                                                 if (retn.ContainsKey(act))
                                                 {
                                                     retn.Remove(act);
                                                 }
-                                                retn.Add(act, Jobject_to_object(JsonConvert.DeserializeObject(db.properties.ToString())));
+                                                retn.Add(act, Jobject_to_object(JsonConvert.DeserializeObject(code.properties.ToString())));
                                             }
                                         }
                                     }

@@ -102,12 +102,12 @@ print(retn)");
                 // Each list item is a JSON string built from one step's __dict__. Steps without a
                 // "type" key are dropped, because only those reach the designer. A step whose
                 // attributes json.dumps cannot serialize raises inside Exec.
-                dynamic DJ_step = scope.Get("retn");
+                dynamic jsonSteps = scope.Get("retn");
 
 
                 List <Dictionary<string,dynamic>> retn = new();
 
-                foreach (dynamic jsonstring in DJ_step)
+                foreach (dynamic jsonstring in jsonSteps)
                 {
                     Dictionary<string, dynamic> dictJson = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(jsonstring.ToString());
 

@@ -39,9 +39,9 @@ namespace BPMN_RPA_Studio
             using (gil)
             {
                 using PyModule scope = Py.CreateScope();
-                dynamic sys = scope.Import("BPMN_RPA.Scripts.Code");
-                dynamic test = sys.Code();
-                test.create_flow_script(flowfile, folder, input1);
+                dynamic codeModule = scope.Import("BPMN_RPA.Scripts.Code");
+                dynamic code = codeModule.Code();
+                code.create_flow_script(flowfile, folder, input1);
             }
         }
 

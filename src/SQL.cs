@@ -80,9 +80,9 @@ namespace BPMN_RPA_Studio
             con.Open();
             using SQLiteCommand cmd = con.CreateCommand();
             cmd.CommandText = command;
-            using SQLiteDataAdapter DB = new SQLiteDataAdapter(cmd);
+            using SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
             DataSet DS = new DataSet();
-            DB.Fill(dt);
+            adapter.Fill(dt);
             return dt;
         }
 

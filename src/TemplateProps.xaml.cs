@@ -27,7 +27,7 @@ namespace BPMN_RPA_Studio
         /// Names that Add refuses to create and Remove refuses to delete. The match is
         /// case-sensitive, so "Name" is not treated as reserved.
         /// </summary>
-        private List<string> std = new List<string> { "name", "id", "category", "shape_description", "icon", "label", "type" };
+        private List<string> reserved = new List<string> { "name", "id", "category", "shape_description", "icon", "label", "type" };
         public TemplateProps()
         {
             InitializeComponent();
@@ -49,7 +49,7 @@ namespace BPMN_RPA_Studio
                 // When both fields are empty, nothing is added.
                 if (PC.newname.Length > 0 || PC.newvalue.Length > 0)
                 {
-                    if (std.Contains(PC.newname))
+                    if (reserved.Contains(PC.newname))
                     {
                         MessageBox.Show("'" + PC.newname + "' is a reserved property. You cannot add a property with the same name as one of the reserved properties.", "Reserved Property", MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
@@ -92,7 +92,7 @@ namespace BPMN_RPA_Studio
             PropertyItem p = PropGridTemplate.SelectedPropertyItem;
             // With no property selected, the click does nothing.
             if (p is null) return;
-            if (std.Contains(p.Name))
+            if (reserved.Contains(p.Name))
             {
                 MessageBox.Show("'" + p.Name + "' is a reserved property. You cannot remove reserved properties.", "Reserved Property", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
