@@ -908,82 +908,82 @@ namespace BPMN_RPA_Studio
 
             foreach (StepShape node in (IEnumerable)DiagramMain.Nodes)
             {
-                if (((StepShape)node).step.ContainsKey("type"))
+                if (node.step.ContainsKey("type"))
                 {
-                    if (!((StepShape)node).step.ContainsKey("information"))
+                    if (!node.step.ContainsKey("information"))
                     {
                         // The entry is removed before the Add below, because Dictionary.Add throws
                         // on a duplicate key.
-                        if (((StepShape)node).step.ContainsKey("node"))
-                            ((StepShape)node).step.Remove("node");
+                        if (node.step.ContainsKey("node"))
+                            node.step.Remove("node");
 
-                        if (((StepShape)node).step.ContainsKey("name"))
-                            if (((StepShape)node).step["name"] == "" || ((StepShape)node).step["name"] == null)
-                                ((StepShape)node).step["name"] = ((StepShape)node).Name;
-                        ((StepShape)node).step.Add("node", ((StepShape)node).Node());
+                        if (node.step.ContainsKey("name"))
+                            if (node.step["name"] == "" || node.step["name"] == null)
+                                node.step["name"] = node.Name;
+                        node.step.Add("node", node.Node());
 
-                        blocks.Add(((StepShape)node).step);
+                        blocks.Add(node.step);
                     }
                 }
             }
 
             foreach (StepConnector conn in (IEnumerable)DiagramMain.Connectors)
             {
-                if (((StepConnector)conn).step != null)
+                if (conn.step != null)
                 {
                     var segs = JsonConvert.SerializeObject(conn.Segments);
-                    ((StepConnector)conn).step["segments"] = segs;
+                    conn.step["segments"] = segs;
 
-                    if (!((StepConnector)conn).step.ContainsKey("id"))
-                        ((StepConnector)conn).step.Add("id", conn.ID.ToString());
+                    if (!conn.step.ContainsKey("id"))
+                        conn.step.Add("id", conn.ID.ToString());
                     else
-                        ((StepConnector)conn).step["id"] = conn.ID.ToString();
+                        conn.step["id"] = conn.ID.ToString();
 
-                    if (((StepConnector)conn).step != null)
+                    if (conn.step != null)
                     {
-                        if (!((StepConnector)conn).step.ContainsKey("source"))
+                        if (!conn.step.ContainsKey("source"))
                         {
-                            ((StepConnector)conn).step.Add("source", ((StepShape)((StepConnector)conn).SourceNode)?.ID.ToString() ?? "");
+                            conn.step.Add("source", ((StepShape)conn.SourceNode)?.ID.ToString() ?? "");
                         }
                         else
                         {
-                            if (((StepConnector)conn).SourceNode != null)
-                                ((StepConnector)conn).step["source"] = ((StepShape)((StepConnector)conn).SourceNode).ID.ToString();
+                            if (conn.SourceNode != null)
+                                conn.step["source"] = ((StepShape)conn.SourceNode).ID.ToString();
                             else
-                                ((StepConnector)conn).step["source"] = "";
+                                conn.step["source"] = "";
                         }
 
-                        if (!((StepConnector)conn).step.ContainsKey("target"))
+                        if (!conn.step.ContainsKey("target"))
                         {
-                            ((StepConnector)conn).step.Add("target", ((StepShape)((StepConnector)conn).TargetNode)?.ID.ToString() ?? "");
+                            conn.step.Add("target", ((StepShape)conn.TargetNode)?.ID.ToString() ?? "");
                         }
                         else
                         {
-                            if (((StepConnector)conn).TargetNode != null)
-                                ((StepConnector)conn).step["target"] = ((StepShape)((StepConnector)conn).TargetNode).ID.ToString();
+                            if (conn.TargetNode != null)
+                                conn.step["target"] = ((StepShape)conn.TargetNode).ID.ToString();
                             else
-                                ((StepConnector)conn).step["target"] = "";
+                                conn.step["target"] = "";
                         }
 
-                        if (((StepConnector)conn).step.ContainsKey("node"))
-                            ((StepConnector)conn).step.Remove("node");
+                        if (conn.step.ContainsKey("node"))
+                            conn.step.Remove("node");
 
-                        if (((StepConnector)conn).Annotations != null)
+                        if (conn.Annotations != null)
                         {
                             //set text
-                            foreach (AnnotationEditorViewModel ann in (IEnumerable<IAnnotation>)((StepConnector)conn).Annotations)
+                            foreach (AnnotationEditorViewModel ann in (IEnumerable<IAnnotation>)conn.Annotations)
                             {
                                 string text = (string)ann.Content;
                                 // When several annotations are present, the last non-empty text
                                 // wins. Empty text keeps the previous value.
                                 if (text.Length > 0)
-                                    ((StepConnector)conn).step["value"] = text;
+                                    conn.step["value"] = text;
                             }
                         }
-                        if (((StepConnector)conn).step.ContainsKey("name"))
-                            if (((StepConnector)conn).step["name"] == null)
-                                ((StepConnector)conn).step["name"] = "";
-                        blocks.Add(((StepConnector)conn).step);
+                        if (conn.step.ContainsKey("name"))
+                            if (conn.step["name"] == null)
+                                conn.step["name"] = "";
+                        blocks.Add(conn.step);
                     }
                 }
                 else
@@ -1688,9 +1688,9 @@ namespace BPMN_RPA_Studio
                 if (con != null)
                 {
                     con.step["id"] = con.ID;
-                    if (e.PropertyName == "SourceNode" && (StepShape)con.SourceNode != null)
+                    if (e.PropertyName == "SourceNode" && con.SourceNode != null)
                         con.step["source"] = ((StepShape)con.SourceNode).ID.ToString();
-                    if (e.PropertyName == "TargetNode" && (StepShape)con.TargetNode != null)
+                    if (e.PropertyName == "TargetNode" && con.TargetNode != null)
                         con.step["target"] = ((StepShape)con.TargetNode).ID.ToString();
                 }
             }

@@ -236,20 +236,20 @@ namespace BPMN_RPA_Studio
                     Dictionary<string, object> variables = (Dictionary<string, object>)val;
                     if (variables is null)
                     {
-                        BuildTree((object)d, node);
+                        BuildTree(d, node);
                         return;
                     }
                     KeyValuePair<string, object> kv = new KeyValuePair<string, object>(d.Key, variables);
-                    BuildTree((object)kv, node);
+                    BuildTree(kv, node);
                 }
                 else
                 {
-                    BuildTree((object)d, node);
+                    BuildTree(d, node);
                 }
             }
             catch
             {
-                BuildTree((object)d, node);
+                BuildTree(d, node);
             }
         }
 
