@@ -228,12 +228,10 @@ namespace BPMN_RPA_Studio
             ((IGraphInfo)DiagramMain.Info).NodeChangedEvent += Diagram_NodeChangedEvent;
 
             DiagramMain.Nodes = new NodeCollection();
-            Nc = new NodeCollection();
             Nc = DiagramMain.Nodes as NodeCollection;
             if (Nc != null)
                 Nc.CollectionChanged += Nc_CollectionChanged;
             DiagramMain.Connectors = new ConnectorCollection();
-            Cc = new ConnectorCollection();
             Cc = DiagramMain.Connectors as ConnectorCollection;
             if (Cc != null)
                 Cc.CollectionChanged += Cc_CollectionChanged;
@@ -533,7 +531,6 @@ namespace BPMN_RPA_Studio
         /// </summary>
         public void Draw_flow(List<Dictionary<string, object>> steps, bool selectelements = false)
         {
-            bool repaired = false;
             StepShape node = null;
             foreach (Dictionary<string, object> step in steps)
             {
@@ -669,17 +666,10 @@ namespace BPMN_RPA_Studio
                             node.UnitHeight = Convert.ToDouble(attrib["unitheight"]);
                             node.ZIndex = Convert.ToInt32(attrib["zindex"]);
                         }
-                        else
-                        {
-                            // No stored geometry means the shape keeps its default offsets. The
-                            // repaired flag is not read afterwards.
-                            repaired = true;
-                        }
                     }
                 }
-                catch (Exception msg)
+                catch (Exception)
                 {
-                    string m = msg.Message;
                 }
             }
 
@@ -728,9 +718,8 @@ namespace BPMN_RPA_Studio
                         }
                     }
                 }
-                catch (Exception msg)
+                catch (Exception)
                 {
-                    string m = msg.Message.ToString();
                 }
             }
         }
@@ -1580,9 +1569,8 @@ namespace BPMN_RPA_Studio
                     }
                     propgrid.RefreshPropertygrid();
                 }
-                catch (Exception msg)
+                catch (Exception)
                 {
-                    string m = msg.Message;
                 }
             }
             else
@@ -1813,9 +1801,8 @@ namespace BPMN_RPA_Studio
                         dict.Add(name, Jobject_to_List(attrib as JArray, name));
                 }
             }
-            catch (Exception msg)
+            catch (Exception)
             {
-                string m = msg.Message;
             }
             return dict;
         }
@@ -1861,20 +1848,14 @@ namespace BPMN_RPA_Studio
         protected virtual void OnPropgridUpdated(Syncfusion.Windows.PropertyGrid.ValueChangedEventArgs e)
         {
             EventHandler<Syncfusion.Windows.PropertyGrid.ValueChangedEventArgs> handler = PropgridUpdated;
-            if (handler == null)
-            { }
-            else
-                handler(this, e);
+            handler?.Invoke(this, e);
             IsDirtyFlow = true;
         }
 
         protected virtual void OnNodeChanged(NodeChangedEventArgs e)
         {
             EventHandler<NodeChangedEventArgs> handler = NodeChanged;
-            if (handler == null)
-            { }
-            else
-                handler(this, e);
+            handler?.Invoke(this, e);
             IsDirtyFlow = true;
         }
 

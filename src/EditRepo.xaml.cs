@@ -45,7 +45,6 @@ namespace BPMN_RPA_Studio
             {
                 Tree NewTree = git.repo.Head.Tip.Tree;
                 Tree OldTree = git.repo.Head.Tip.Parents.FirstOrDefault()?.Tree;
-                Patch NewPatch = git.repo.Diff.Compare<Patch>(OldTree, NewTree, new CompareOptions { IncludeUnmodified = true });
 
                 LibGit2Sharp.Commit commit = git.repo.Head.Tip;
                 // IncludeUnmodified also lists unchanged files, so the list shows every matching

@@ -68,12 +68,11 @@ namespace BPMN_RPA_Studio
                 if (!this.Sets.Contains(this.cmbLibraries.Text))
                 {
                     //Create a new ListView containing newtemplate
-                    ListView lv = new ListView();
-                    lv.ItemsSource = list;
-                    ListView lst = lv;
+                    ListView lst = new ListView();
+                    lst.ItemsSource = list;
 
                     //Add it to the Templates
-                    var index = this.Win.Templates.Children.Add(lst);
+                    this.Win.Templates.Children.Add(lst);
                     DockingManager.SetDockingManager(lst, this.Win.Templates);
                     DockingManager.SetSideInDockedMode(lst, Syncfusion.Windows.Tools.Controls.DockSide.Top);
                     DockingManager.SetHeader(lst, this.cmbLibraries.Text);

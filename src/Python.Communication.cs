@@ -64,13 +64,6 @@ namespace BPMN_RPA_Studio
 
                 if (File.Exists(pythonPath + "\\python.exe"))
                 {
-                    try
-                    {
-                    }
-                    catch
-                    {
-                        //ignored
-                    }
                     //Set PYTHONHOME
                     Environment.SetEnvironmentVariable("PYTHONHOME", pythonPath, EnvironmentVariableTarget.Process);
 

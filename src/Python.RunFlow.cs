@@ -46,9 +46,7 @@ namespace BPMN_RPA_Studio
                     dynamic sys = scope.Import("sys");
                     foreach (string folder in folders)
                     {
-                        // Contains("") is true for every string, so each folder not yet on
-                        // sys.path is appended.
-                        if ((!((bool)sys.path.__contains__(folder))) && (folder.ToLower().Contains("")))
+                        if (!((bool)sys.path.__contains__(folder)))
                         {
                             sys.path.append(folder);
                         }
@@ -156,9 +154,8 @@ namespace BPMN_RPA_Studio
                                         }
                                     }
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
-                                    var msg = ex.Message;
                                 }
                                 
                                 scope.Set("step", keepstep);
@@ -208,9 +205,7 @@ namespace BPMN_RPA_Studio
                                                 }
                                             }
 
-                                            dynamic variable = "";
-
-                                            variable = WorkflowEngine.variables.get(act);
+                                            dynamic variable = WorkflowEngine.variables.get(act);
 
                                             if (loopvar == null)
                                             {

@@ -128,9 +128,6 @@ print(retn)");
                 retn = Remove_Non_Connected_Nodes(retn);
 
 
-                workflow = null;
-
-
                 return retn;
             }
         }

@@ -21,9 +21,7 @@ namespace BPMN_RPA_Studio
      
         public void create_script(string flowfile, string folder, string input = "")
         {
-            Py.GILState gil;
-            gil = Py.GIL();
-            string pythonpath = Environment.GetEnvironmentVariable("PYTHONPATH");
+            Py.GILState gil = Py.GIL();
             var input1 = input;
             // A saved RunInput setting takes precedence over the input argument whenever it is not
             // empty.

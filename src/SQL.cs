@@ -76,12 +76,10 @@ namespace BPMN_RPA_Studio
             string conString = "Data Source=" + installpath + "\\orchestrator.db;";
             using SQLiteConnection con = new SQLiteConnection(conString);
 
-            string command = sql; ;
             con.Open();
             using SQLiteCommand cmd = con.CreateCommand();
-            cmd.CommandText = command;
+            cmd.CommandText = sql;
             using SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
-            DataSet DS = new DataSet();
             adapter.Fill(dt);
             return dt;
         }
@@ -96,10 +94,9 @@ namespace BPMN_RPA_Studio
             string conString = "Data Source=" + installpath + "\\orchestrator.db;";
             using SQLiteConnection con = new SQLiteConnection(conString);
 
-            string command = sql; ;
             con.Open();
             using SQLiteCommand cmd = con.CreateCommand();
-            cmd.CommandText = command;
+            cmd.CommandText = sql;
             cmd.ExecuteNonQuery();
             con.Close();
         }
@@ -107,9 +104,8 @@ namespace BPMN_RPA_Studio
 
         private string GetDbPath()
         {
-            RegistryKey reg = null;
             // Per-user key, opened writable so the fallback path can be stored.
-            reg = Registry.CurrentUser.OpenSubKey("Software\\BPMN_RPA", true);
+            RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\BPMN_RPA", true);
             if(reg == null)
             {
                 reg = Registry.CurrentUser.CreateSubKey("Software\\BPMN_RPA", true);
