@@ -679,15 +679,15 @@ namespace BPMN_RPA_Studio
                 {
                     if (step["type"].ToString()?.ToLower() == "connector")
                     {
-                        string msg = "";
+                        string text = "";
                         try
                         {
-                            msg = step["value"].ToString();
+                            text = step["value"].ToString();
                         }
                         catch { }
                         var source = Get_shape_by_id(step["source"].ToString());
                         var target = Get_shape_by_id(step["target"].ToString());
-                        var conn = Add_connector(source, target, msg, step);
+                        var conn = Add_connector(source, target, text, step);
                         
                         if (step.ContainsKey("segments"))
                         {

@@ -127,8 +127,8 @@ totalfunctions = len(retn[1])
                                 // stored as a string field named after its parameter.
                                 if (parameter != "self")
                                 {
-                                    var correctedDict = (IDictionary<string, object>)template.fields;
-                                    correctedDict[parameter] = args[1].ToString();
+                                    var fields = (IDictionary<string, object>)template.fields;
+                                    fields[parameter] = args[1].ToString();
                                 }
                             }
                         }
@@ -210,8 +210,8 @@ totalfunctions = len(retn[1])
 
                                         if (parameter != "self")
                                         {
-                                            var correctedDict = (IDictionary<string, object>)template.fields;
-                                            correctedDict[parameter] = args[1].ToString();
+                                            var fields = (IDictionary<string, object>)template.fields;
+                                            fields[parameter] = args[1].ToString();
                                         }
                                     }
 

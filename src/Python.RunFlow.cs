@@ -112,19 +112,19 @@ namespace BPMN_RPA_Studio
                                 var stepargs = new StepEventArgs();
                                 stepargs.StepId = (string)keepstep.id;
 
-                                string actioncode = "";
+                                string stepname = "";
                                 try
                                 {
                                     // Falls back to the step type for steps that have no name.
-                                    actioncode = (string)keepstep.name;
+                                    stepname = (string)keepstep.name;
                                 }
                                 catch
                                 {
-                                    actioncode = (string)keepstep.type;
+                                    stepname = (string)keepstep.type;
                                 }
 
-                                stepargs.StepName = actioncode;
-                                result += String.Format("{0:HH:mm:ss}: Step {1} - Executing step '{2}'...", DateTime.Now, step_num.ToString(), actioncode);
+                                stepargs.StepName = stepname;
+                                result += String.Format("{0:HH:mm:ss}: Step {1} - Executing step '{2}'...", DateTime.Now, step_num.ToString(), stepname);
 
                                 // Gateway steps do not advance the step number, so only action
                                 // steps are counted.
@@ -185,7 +185,7 @@ namespace BPMN_RPA_Studio
                                     
                                     try
                                     {
-                                        string act = "";
+                                        string varname = "";
 
                                         foreach (dynamic key in WorkflowEngine.variables.keys())
                                         {
@@ -193,19 +193,19 @@ namespace BPMN_RPA_Studio
                                             // wraps the rest in percent signs to match
                                             // loop-variable names. For example, "{x}" becomes
                                             // "%x%".
-                                            act = "%" + key.ToString().Substring(1, key.ToString().Length - 2) + "%";
+                                            varname = "%" + key.ToString().Substring(1, key.ToString().Length - 2) + "%";
 
                                             dynamic loopvar = null;
                                             foreach (dynamic prop in WorkflowEngine.loopvariables)
                                             {
-                                                if (prop.name.ToString() == act)
+                                                if (prop.name.ToString() == varname)
                                                 {
                                                     loopvar = prop;
                                                     break;
                                                 }
                                             }
 
-                                            dynamic variable = WorkflowEngine.variables.get(act);
+                                            dynamic variable = WorkflowEngine.variables.get(varname);
 
                                             if (loopvar == null)
                                             {
@@ -229,13 +229,13 @@ namespace BPMN_RPA_Studio
 
                                             // Each key is stored in retn together with what
                                             // code.properties holds for it.
-                                            if (act != "")
+                                            if (varname != "")
                                             {
-                                                if (retn.ContainsKey(act))
+                                                if (retn.ContainsKey(varname))
                                                 {
-                                                    retn.Remove(act);
+                                                    retn.Remove(varname);
                                                 }
-                                                retn.Add(act, Jobject_to_object(JsonConvert.DeserializeObject(code.properties.ToString())));
+                                                retn.Add(varname, Jobject_to_object(JsonConvert.DeserializeObject(code.properties.ToString())));
                                             }
                                         }
                                     }
