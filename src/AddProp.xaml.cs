@@ -53,7 +53,7 @@ namespace BPMN_RPA_Studio
                     if (System.Windows.MessageBox.Show($"The property {PropName.Text} already exists. Overwrite the existing value of this property with '{PropValue.Text}'?", caption, MessageBoxButton.YesNo,  MessageBoxImage.Question) == MessageBoxResult.No)
                     {
                         return;
-                    };
+                    }
                 }
                 if (PropName.Text.ToLower() == "type" || PropName.Text.ToLower() == "id")
                 {
@@ -69,7 +69,7 @@ namespace BPMN_RPA_Studio
                     shape.IsSelected = true;
                     this.Close();
 
-                };
+                }
             }
         }
         private void Btn_prop_cancel_OnClick(object sender, RoutedEventArgs e)
